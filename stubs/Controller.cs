@@ -183,7 +183,7 @@ namespace DRAVEVIO.Robotics.Dcl
                     PreCheckFiles();
                     break;
                 case UpdateInboxOperation.CopyPackageFiles:
-                    Save("inbox", SystemInboxState.contains_package.ToString());
+                    Save("inbox", "contains_package");
                     break;
                 case UpdateInboxOperation.ApplyUpdate:
                     ApplyUpdate();
@@ -212,7 +212,7 @@ namespace DRAVEVIO.Robotics.Dcl
             if (Directory.Exists(Inbox))
                 Directory.Delete(Inbox, true);
             Directory.CreateDirectory(Inbox);
-            Save("inbox", SystemInboxState.empty.ToString());
+            Save("inbox", "empty");
         }
 
         /// <summary>

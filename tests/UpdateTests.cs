@@ -1,0 +1,218 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace DRAVEVIO.Robotics.Tests
+{
+    public class UpdateTests
+    {
+        static string T(string key)
+        {
+            return Pendant.Texts.GetString(key);
+        }
+
+        /// <summary>
+        /// Leaves the sample's package in the controller's inbox, copied and pre-checked.
+        /// </summary>
+        static void PackageInInbox(Pendant c)
+        {
+            Pendant.Copy(c.InFolder("bd0"), c.InFolder("hd0a/inbox"));
+            File.WriteAllText(c.InFolder("hd0a/inbox/update_summary.xml"),
+                "<?xml version=\"1.0\"?><UpdateSummary><UpdatePackage name=\"Maintenance 6.12\" />" +
+                "<Backup restore=\"YES\" mode=\"auto\" path=\"/hd0a/BACKUP/before_update\" /><Products updateRequired=\"YES\">" +
+                "<Product id=\"RW\" name=\"RobotWare\" currentVersion=\"6.11\" newVersion=\"6.12\" file=\"RobotWare.rpk\" /></Products></UpdateSummary>");
+            c.Set("controller.cfg", "inbox", "contains_package");
+        }
+
+        static string[] InboxFiles(Pendant p)
+        {
+            return Directory.GetFileSystemEntries(p.InFolder("hd0a/inbox")).Select(Path.GetFileName).OrderBy(f => f).ToArray();
+        }
+
+        [Fact]
+        public void J5_SearchFindsThePackagesInTheInboxAndOnDevices()
+        {
+            string usb = "/USB" + Guid.NewGuid().ToString("N");
+            try
+            {
+                using (Pendant p = new Pendant(c =>
+                {
+                    PackageInInbox(c);
+                    Directory.CreateDirectory(usb);
+                    File.Copy(c.InFolder("bd0/updatepackage_manifest.xml"), usb + "/updatepackage_manifest.xml");
+                    Directory.CreateDirectory(c.InFolder("bd1"));
+                    File.WriteAllText(c.InFolder("bd1/updatepackage_manifest.xml"),
+                        File.ReadAllText(c.InFolder("bd0/updatepackage_manifest.xml")).Replace("version=\"1.0\">", "version=\"2.0\">"));
+                }))
+                {
+                    p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                    Assert.Equal(new[]
+                    {
+                        "/hd0a | " + T("VIEWUPDATE_CONTROLLERPACKAGE_TEXT") + " | Maintenance 6.12",
+                        "/bd0 | " + T("COMMON_TXT_USBDISK") + " | Maintenance 6.12",
+                        usb + " | " + T("COMMON_TXT_REMOVABLE") + " | Maintenance 6.12"
+                    }, p.Rows());
+                }
+            }
+            finally
+            {
+                Directory.Delete(usb, true);
+            }
+        }
+
+        [Fact]
+        public void J5_NoSearchInManualModeOrWithoutTheBackupRight()
+        {
+            using (Pendant p = new Pendant(c => c.Set("controller.cfg", "mode", "Manual")))
+            {
+                Assert.Null(p.Button(T("VIEWUPDATE_BUTTON_UPDATETEXT")));
+            }
+            using (Pendant p = new Pendant(c => c.Set("controller.cfg", "rights", "UAS_SYSTEM_ADMINISTRATION,UAS_RESTORE")))
+            {
+                Assert.Null(p.Button(T("VIEWUPDATE_BUTTON_UPDATETEXT")));
+            }
+        }
+
+        [Fact]
+        public void J6_TheInboxPackageCanBeDeleted()
+        {
+            using (Pendant p = new Pendant(PackageInInbox))
+            {
+                p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                Assert.False(p.Button(T("VIEWUPDATE_BUTTON_ACTIONTEXT")).Enabled);
+                Assert.Null(p.Button(T("VIEWUPDATE_PRODUCTS_BUTTONDELETE")));
+                p.Select("/hd0a");
+                Assert.True(p.Button(T("VIEWUPDATE_BUTTON_ACTIONTEXT")).Enabled);
+                p.Click(T("VIEWUPDATE_PRODUCTS_BUTTONDELETE"));
+                p.Click(T("VIEWUPDATEPACK_OKBUTTON_TEXT"));
+                Assert.Equal(new[] { "/bd0 | " + T("COMMON_TXT_USBDISK") + " | Maintenance 6.12" }, p.Rows());
+                Assert.Empty(InboxFiles(p));
+                Assert.Equal("empty", p.Setting("inbox"));
+            }
+        }
+
+        [Fact]
+        public void J7_ActionPreChecksThePackageAndOpensTheSummary()
+        {
+            using (Pendant p = new Pendant())
+            {
+                p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                p.Select("/bd0");
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.Equal(new[] { "precheck.cfg", "update_summary.xml", "updatepackage_manifest.xml" }, InboxFiles(p));
+                Assert.Equal(new[] { "RobotWare | 6.11 | 6.12" }, p.Rows());
+            }
+        }
+
+        [Fact]
+        public void J7_APackageInTheInboxIsReplacedOnlyWhenTheUserAgrees()
+        {
+            using (Pendant p = new Pendant(PackageInInbox))
+            {
+                p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                p.Select("/bd0");
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.True(p.Shows(T("VIEWUPDATEPACK_REPLACE_CTRLPACKAGEMSG")));
+                p.Click(T("VIEWUPDATE_BUTTON_CANCELTEXT"));
+                Assert.Contains("RobotWare", InboxFiles(p));
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.Equal(new[] { "precheck.cfg", "update_summary.xml", "updatepackage_manifest.xml" }, InboxFiles(p));
+                Assert.Equal(new[] { "RobotWare | 6.11 | 6.12" }, p.Rows());
+            }
+        }
+
+        [Fact]
+        public void J7_AnUpToDateControllerGetsItsInboxEmptied()
+        {
+            using (Pendant p = new Pendant(c => c.Set("controller.cfg", "product.RW", "6.12")))
+            {
+                p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                p.Select("/bd0");
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.True(p.Shows(T("VIEWUPDATE_PRODUCTS_UPTODATETEXT")));
+                Assert.Empty(InboxFiles(p));
+            }
+        }
+
+        [Fact]
+        public void J7_APreCheckFailureIsReportedAndTheButtonsComeBack()
+        {
+            using (Pendant p = new Pendant(c =>
+            {
+                string manifest = c.InFolder("bd0/updatepackage_manifest.xml");
+                File.WriteAllLines(manifest, File.ReadAllLines(manifest).Take(4));
+            }))
+            {
+                p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                p.Select("/bd0");
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.True(p.Shows(T("VIEWUPDATE_PRECHECKFAILED_ERRORTEXT")));
+                p.Click("OK");
+                Assert.True(p.Button(T("VIEWUPDATE_BUTTON_ACTIONTEXT")).Enabled);
+                Assert.False(File.Exists(p.InFolder("hd0a/inbox/update_summary.xml")));
+            }
+        }
+
+        [Fact]
+        public void J8_InstallCopiesThePackageIntoTheInboxAndAppliesIt()
+        {
+            using (Pendant p = new Pendant())
+            {
+                p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                p.Select("/bd0");
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.True(p.Shows(T("VIEWUPDATE_COPYFILES_COMPLETEDTEXT")));
+                Assert.True(File.Exists(p.InFolder("hd0a/inbox/RobotWare/RobotWare.rpk")));
+                Assert.Equal("contains_package", p.Setting("inbox"));
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.True(p.Shows(T("VIEWUPDATE_PRODUCTS_NOWLATERTEXT")));
+                p.Click(T("VIEWUPDATE_PRODUCTS_BUTTONYES"));
+                Assert.True(p.Shows("/hd0a/BACKUP/before_update " + T("VIEWUPDATE_BACKUPRESTOREDONEAUTO_MSGTEXT")));
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.Equal("6.12", p.Setting("product.RW"));
+                Assert.Empty(InboxFiles(p));
+                Assert.True(p.Button(T("VIEWUPDATE_BUTTON_ACTIONTEXT")).Enabled);
+            }
+        }
+
+        [Fact]
+        public void J8_FromTheInboxEntryTheCopyIsSkipped()
+        {
+            using (Pendant p = new Pendant(PackageInInbox))
+            {
+                p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                p.Select("/hd0a");
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.Equal(new[] { "RobotWare | 6.11 | 6.12" }, p.Rows());
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.True(p.Shows(T("VIEWUPDATE_PRODUCTS_NOWLATERTEXT")));
+                p.Click(T("VIEWUPDATE_PRODUCTS_BUTTONYES"));
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.Equal("6.12", p.Setting("product.RW"));
+            }
+        }
+
+        [Fact]
+        public void J8_AFailedApplyIsReported()
+        {
+            using (Pendant p = new Pendant(c =>
+            {
+                PackageInInbox(c);
+                Directory.Delete(c.InFolder("hd0a/inbox/RobotWare"), true);
+            }))
+            {
+                p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                p.Select("/hd0a");
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                p.Click(T("VIEWUPDATE_PRODUCTS_BUTTONYES"));
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.True(p.Shows(T("VIEWUPDATE_UPDATEFAILED_ERRORTEXT")));
+                Assert.Equal("6.11", p.Setting("product.RW"));
+            }
+        }
+    }
+}
