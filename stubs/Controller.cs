@@ -66,12 +66,6 @@ namespace DRAVEVIO.Robotics.Dcl
 
         public class Grant
         {
-            public Grant(string name)
-            {
-                Name = name;
-            }
-
-            public string Name { get; private set; }
         }
 
         private const string InboxPath = "/hd0a/inbox";
@@ -118,7 +112,7 @@ namespace DRAVEVIO.Robotics.Dcl
 
         public Grant CheckUASRights(string name)
         {
-            return _settings["rights"].Split(',').Contains(name) ? new Grant(name) : null;
+            return _settings["rights"].Split(',').Contains(name) ? new Grant() : null;
         }
 
         /// <summary>

@@ -22,10 +22,7 @@ namespace DRAVEVIO.Robotics.Taf.Base
     {
         public TacAttribute(TacContainerType type)
         {
-            Type = type;
         }
-
-        public TacContainerType Type { get; private set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -34,15 +31,12 @@ namespace DRAVEVIO.Robotics.Taf.Base
         public TacControlPanelInfoAttribute(string name, string comment, string assembly, string type)
         {
             Name = name;
-            Comment = comment;
-            Assembly = assembly;
-            Type = type;
         }
 
+        /// <summary>
+        /// The resource key of the panel's title.
+        /// </summary>
         public string Name { get; private set; }
-        public string Comment { get; private set; }
-        public string Assembly { get; private set; }
-        public string Type { get; private set; }
         public string ImagePath { get; set; }
     }
 }
@@ -59,8 +53,7 @@ namespace DRAVEVIO.Robotics.WinCore.TPAppFwk.Base
 
     public enum TacDialogStatus
     {
-        Open,
-        Closed
+        Open
     }
 
     public interface ITacDialog

@@ -156,6 +156,22 @@ namespace DRAVEVIO.Robotics.Tests
         }
 
         [Fact]
+        public void J7_AMissingSummaryIsReported()
+        {
+            using (Pendant p = new Pendant(c =>
+            {
+                PackageInInbox(c);
+                File.Delete(c.InFolder("hd0a/inbox/update_summary.xml"));
+            }))
+            {
+                p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                p.Select("/hd0a");
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.True(p.Shows(T("VIEWCPSP_TXT_E_FILE_NOT_FOUND")));
+            }
+        }
+
+        [Fact]
         public void J8_InstallCopiesThePackageIntoTheInboxAndAppliesIt()
         {
             using (Pendant p = new Pendant())
