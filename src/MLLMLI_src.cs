@@ -264,7 +264,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _prgWnd.CloseMe();
                     DisableTimer();
 
-                    UpdateHelper.ShowErrorMessage(this, UpdateInboxOperation.PreCheckFiles);
+                    UpdateHelper.ShowErrorMessage(this, UpdateInboxOperation.PreCheck);
                     EnableButtons(true);
                 }
             }

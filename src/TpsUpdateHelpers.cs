@@ -270,9 +270,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             try
             {
                 string msg = string.Empty;
-                // Operations other than the pre-check and ApplyUpdate show the box with an empty
+                // Operations other than PreCheck and ApplyUpdate show the box with an empty
                 // message.
-                if (op == UpdateInboxOperation.PreCheck || op == UpdateInboxOperation.PreCheckFiles)
+                if (op == UpdateInboxOperation.PreCheck)
                 {
                     msg = ResourceManager.GetString("VIEWUPDATE_PRECHECKFAILED_ERRORTEXT");
                 }
