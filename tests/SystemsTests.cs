@@ -1,15 +1,11 @@
 using System.IO;
 using Xunit;
+using static DRAVEVIO.Robotics.Tests.Pendant;
 
 namespace DRAVEVIO.Robotics.Tests
 {
     public class SystemsTests
     {
-        static string T(string key)
-        {
-            return Pendant.Texts.GetString(key);
-        }
-
         [Fact]
         public void J1_OpenShowsTheSystemsWithActivateAndDeleteDisabled()
         {

@@ -2,16 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static DRAVEVIO.Robotics.Tests.Pendant;
 
 namespace DRAVEVIO.Robotics.Tests
 {
     public class UpdateTests
     {
-        static string T(string key)
-        {
-            return Pendant.Texts.GetString(key);
-        }
-
         /// <summary>
         /// Leaves the sample's package in the controller's inbox, copied and pre-checked.
         /// </summary>
