@@ -371,6 +371,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 if (_precheckDone)
                 {
+                    // Cleared like _isInboxDeleted, so that a later close does not show it again.
+                    _precheckDone = false;
                     ShowSummaryWindow(false);
                 }
             }
@@ -1027,11 +1029,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     }
                                     else if (uReader.Name == "Products" && uReader.HasAttributes)
                                     {
-                                        // This sets both RequestRestore and RequiresUpdate. If a
-                                        // Products element with attributes comes after Backup in
-                                        // the file, it overrides the restore value that Backup
-                                        // set.
-                                        _updateReport.RequestRestore = _updateReport.RequiresUpdate =
+                                        _updateReport.RequiresUpdate =
                                             XmlAttributeReader.ReadAttributeValue(uReader, "updateRequired") == "YES" ? true : false;
                                     }
                                 }

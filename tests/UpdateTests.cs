@@ -89,6 +89,24 @@ namespace DRAVEVIO.Robotics.Tests
         }
 
         [Fact]
+        public void J6_DeletingTheInboxPackageAfterAPreCheckShowsNoSummaryAgain()
+        {
+            using (Pendant p = new Pendant(PackageInInbox))
+            {
+                p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                p.Select("/bd0");
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                p.Click(T("VIEWUPDATE_BUTTON_CANCELTEXT"));
+                p.Select("/hd0a");
+                p.Click(T("VIEWUPDATE_PRODUCTS_BUTTONDELETE"));
+                p.Click(T("VIEWUPDATEPACK_OKBUTTON_TEXT"));
+                Assert.Equal(new[] { "/bd0 | " + T("COMMON_TXT_USBDISK") + " | Maintenance 6.12" }, p.Rows());
+                Assert.False(p.Shows(T("VIEWCPSP_TXT_E_FILE_NOT_FOUND")));
+            }
+        }
+
+        [Fact]
         public void J7_ActionPreChecksThePackageAndOpensTheSummary()
         {
             using (Pendant p = new Pendant())
@@ -193,7 +211,12 @@ namespace DRAVEVIO.Robotics.Tests
         [Fact]
         public void J8_FromTheInboxEntryTheCopyIsSkipped()
         {
-            using (Pendant p = new Pendant(PackageInInbox))
+            using (Pendant p = new Pendant(c =>
+            {
+                PackageInInbox(c);
+                string summary = c.InFolder("hd0a/inbox/update_summary.xml");
+                File.WriteAllText(summary, File.ReadAllText(summary).Replace("restore=\"YES\"", "restore=\"NO\""));
+            }))
             {
                 p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
                 p.Select("/hd0a");
@@ -202,6 +225,7 @@ namespace DRAVEVIO.Robotics.Tests
                 p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
                 Assert.True(p.Shows(T("VIEWUPDATE_PRODUCTS_NOWLATERTEXT")));
                 p.Click(T("VIEWUPDATE_PRODUCTS_BUTTONYES"));
+                Assert.True(p.Shows("/hd0a/BACKUP/before_update " + T("VIEWUPDATE_BACKUP_NORESTOREAUTO_MSGTEXT")));
                 p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
                 Assert.Equal("6.12", p.Setting("product.RW"));
             }
