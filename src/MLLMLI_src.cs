@@ -134,6 +134,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         private bool _precheckDone;
         private bool _deleteInbox;
         private bool _preCheckError;
+        private bool _deleteError;
 
         public UpdateManager()
         {
@@ -256,15 +257,25 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _prgWnd.CloseMe();
                 }
 
-                // _preCheckError is set only when the inbox pre-check throws an UpdateException.
-                // The error message is shown here on the UI thread, and the buttons are enabled
-                // again because no summary window follows.
+                // _preCheckError is set when the package could not be pre-checked or the inbox
+                // pre-check throws an UpdateException. The error message is shown here on the UI
+                // thread, and the buttons are enabled again because no summary window follows.
                 if (_preCheckError)
                 {
+                    _preCheckError = false;
                     _prgWnd.CloseMe();
                     DisableTimer();
 
                     UpdateHelper.ShowErrorMessage(this, UpdateInboxOperation.PreCheck);
+                    EnableButtons(true);
+                }
+
+                // A failed inbox delete leaves the entry in the list and gives the buttons back.
+                if (_deleteError)
+                {
+                    _deleteError = false;
+                    _prgWnd.CloseMe();
+                    DisableTimer();
                     EnableButtons(true);
                 }
             }
@@ -616,7 +627,8 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
         /// <summary>
         /// Runs on a background thread. _isInboxDeleted is set only after Wait returns without
-        /// throwing, so a failed delete never removes the inbox entry from the list.
+        /// throwing, so a failed delete never removes the inbox entry from the list; it sets
+        /// _deleteError instead.
         /// </summary>
         private void DeleteInbox()
         {
@@ -632,10 +644,12 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             catch (UpdateException upEx)
             {
                 DRAVEVIO.Robotics.Dcl.ExceptionHelp.HandleException(this, "DeleteInbox", upEx);
+                this._deleteError = true;
             }
             catch (Exception ex)
             {
                 DRAVEVIO.Robotics.Dcl.ExceptionHelp.HandleException(this, "DeleteInbox", ex);
+                this._deleteError = true;
             }
             finally
             {
@@ -682,11 +696,16 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         }
 
         /// <summary>
-        /// Each call makes a new progress window and hooks its Closed event to _prgWnd_Closed. The
-        /// buttons stay disabled until the timer or a closed event enables them again.
+        /// Each call disposes the previous progress window, makes a new one and hooks its Closed
+        /// event to _prgWnd_Closed. The buttons stay disabled until the timer or a closed event
+        /// enables them again.
         /// </summary>
         private void ShowProgressMessage(string message, string header)
         {
+            if (_prgWnd != null)
+            {
+                _prgWnd.Dispose();
+            }
             _prgWnd = new TpsCtrlProgressWnd();
             _prgWnd.Init(message, header, false);
             _prgWnd.Enabled = true;
@@ -768,6 +787,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 DRAVEVIO.Robotics.Dcl.ExceptionHelp.HandleException(this, "ValidatePackage", sysEx);
                             }
                         }
+                        // A package that could not be sent or pre-checked is reported as a failed
+                        // pre-check.
+                        this._preCheckError = !this._precheckDone;
                     }
                 }
                 else
@@ -862,12 +884,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 fs.GetFiles(string.Empty, out fis);
                 foreach (DclFileInfo fi in fis)
                 {
-                    // The attributes are compared for equality, so an entry whose attributes
-                    // combine Directory with other flags is handled as a file.
-                    if (fi.Attributes != System.IO.FileAttributes.Directory)
+                    if ((fi.Attributes & System.IO.FileAttributes.Directory) != System.IO.FileAttributes.Directory)
                     {
-                        // Only the first pattern in filesformat is used for matching.
-                        if (fi.Name.IndexOf(filesformat[0]) > -1)
+                        if (Array.Exists(filesformat, f => fi.Name.IndexOf(f) > -1))
                         {
                             fs.CopyFile(fi.FullName, UpdateHelper.SystemInboxPath + "/" + fi.Name);
                         }
@@ -960,6 +979,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     GTPUMessageBox.Show(this, null, UpdateHelper.ResourceManager.GetString("VIEWCPSP_TXT_E_FILE_NOT_FOUND"),
                            UpdateHelper.ResourceManager.GetString("VIEWUPDATE_UPDATEPRGWND_TEXT"), MessageBoxIcon.Warning, MessageBoxButtons.OK);
+                    EnableButtons(true);
                 }
             }
             catch (Exception ex)

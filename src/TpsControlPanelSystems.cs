@@ -156,10 +156,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             catch (UpdateException ex)
                             {
                                 ExceptionHelp.HandleException(this, "SearchForUpdates", ex);
-                                // On an UpdateException the wait flag is cleared and the search is
-                                // marked done, so the UI does not keep waiting.
+                                // On an UpdateException the wait flag is cleared; the search is
+                                // marked done in the finally block, once the devices are scanned.
                                 UpdateHelper.Waiting = false;
-                                _searchcompleted = true;
                             }
                             catch (Exception ex)
                             {

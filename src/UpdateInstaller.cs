@@ -260,7 +260,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         }
         /// <summary>
         /// The answer goes to ShowBackupMessage, which acts only on the Yes button text; any other
-        /// answer leaves the panel as it is.
+        /// answer gives the menu items back.
         /// </summary>
         void CheckIfApplyUdpateNow()
         {
@@ -292,8 +292,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         }
 
         /// <summary>
-        /// Both menu items stay disabled until prgWnd_Closed or _copyFilesWnd_Closed enables them
-        /// again, which blocks a second copy or update from starting while one runs.
+        /// Both menu items stay disabled until prgWnd_Closed, _copyFilesWnd_Closed or the apply and
+        /// backup answers enable them again, which blocks a second copy or update from starting
+        /// while one runs.
         /// </summary>
         void ShowProgressMessage(string message, string header, bool state)
         {
@@ -308,9 +309,9 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             CancelItem.Enabled = false;
         }
         /// <summary>
-        /// Runs on a background thread and copies only into an empty inbox. In any other state
-        /// nothing is copied and _copyFinished stays false, so the timer never closes the progress
-        /// window.
+        /// Runs on a background thread and copies only into an empty inbox. In any other state, or
+        /// when the copy fails, _copyFinished stays false and _updateDone is set instead, so the
+        /// timer closes the progress window and prgWnd_Closed gives the menu items back.
         /// </summary>
         void CopyFilesToController()
         {
@@ -361,6 +362,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 this.HandleException("CopyFilesToController", e);
 
             }
+            finally
+            {
+                if (!_copyFinished)
+                {
+                    _updateDone = true;
+                }
+            }
         }
 
         /// <summary>
@@ -397,9 +405,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     string name;
                     foreach (DclFileInfo info in files)
                     {
-                        // An exact comparison, so a directory whose attributes carry any other
-                        // flag as well is treated as a file.
-                        if (info.Attributes == FileAttributes.Directory)
+                        if ((info.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
                         {
                             if (level < 4)
                             {
@@ -489,6 +495,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _backUpDlg.Closed += new EventHandler(_backUpDlg_Closed);
                     _backUpDlg.ShowMe(this);
                 }
+                else
+                {
+                    ActionItem.Enabled = true;
+                    CancelItem.Enabled = true;
+                }
             }
             catch (Exception ex)
             {
@@ -569,8 +580,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         }
 
         /// <summary>
-        /// Only OK starts the update; any other result leaves both menu items disabled, because the
-        /// backup dialog does not enable them again.
+        /// Only OK starts the update; any other result gives both menu items back.
         /// </summary>
         void _backUpDlg_Closed(object sender, EventArgs e)
         {
@@ -583,6 +593,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 Thread thread = new Thread(ApplyUpdates);
                 thread.IsBackground = true;
                 thread.Start();
+            }
+            else
+            {
+                ActionItem.Enabled = true;
+                CancelItem.Enabled = true;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -89,6 +90,23 @@ namespace DRAVEVIO.Robotics.Tests
         }
 
         [Fact]
+        public void J6_AFailedInboxDeleteKeepsTheEntryAndGivesTheButtonsBack()
+        {
+            using (Pendant p = new Pendant(PackageInInbox))
+            {
+                p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                p.Select("/hd0a");
+                // The controller cannot empty an inbox that is a file.
+                Directory.Delete(p.InFolder("hd0a/inbox"), true);
+                File.WriteAllText(p.InFolder("hd0a/inbox"), string.Empty);
+                p.Click(T("VIEWUPDATE_PRODUCTS_BUTTONDELETE"));
+                p.Click(T("VIEWUPDATEPACK_OKBUTTON_TEXT"));
+                Assert.Equal(2, p.Rows().Length);
+                Assert.True(p.Button(T("VIEWUPDATE_BUTTON_CANCELTEXT")).Enabled);
+            }
+        }
+
+        [Fact]
         public void J6_DeletingTheInboxPackageAfterAPreCheckShowsNoSummaryAgain()
         {
             using (Pendant p = new Pendant(PackageInInbox))
@@ -109,12 +127,17 @@ namespace DRAVEVIO.Robotics.Tests
         [Fact]
         public void J7_ActionPreChecksThePackageAndOpensTheSummary()
         {
-            using (Pendant p = new Pendant())
+            using (Pendant p = new Pendant(c =>
+            {
+                string manifest = c.InFolder("bd0/updatepackage_manifest.xml");
+                File.WriteAllText(manifest, File.ReadAllText(manifest).Replace("*.cfg", "*.cfg;*.txt"));
+                File.WriteAllText(c.InFolder("bd0/notes.txt"), "checked too");
+            }))
             {
                 p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
                 p.Select("/bd0");
                 p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
-                Assert.Equal(new[] { "precheck.cfg", "update_summary.xml", "updatepackage_manifest.xml" }, InboxFiles(p));
+                Assert.Equal(new[] { "notes.txt", "precheck.cfg", "update_summary.xml", "updatepackage_manifest.xml" }, InboxFiles(p));
                 Assert.Equal(new[] { "RobotWare | 6.11 | 6.12" }, p.Rows());
             }
         }
@@ -153,10 +176,13 @@ namespace DRAVEVIO.Robotics.Tests
         [Fact]
         public void J7_APreCheckFailureIsReportedAndTheButtonsComeBack()
         {
+            // A manifest the controller cannot read, and one without PreCheckFiles.
+            foreach (Func<string[], IEnumerable<string>> edit in new Func<string[], IEnumerable<string>>[]
+                { lines => lines.Take(4), lines => lines.Where(l => !l.Contains("PreCheckFiles")) })
             using (Pendant p = new Pendant(c =>
             {
                 string manifest = c.InFolder("bd0/updatepackage_manifest.xml");
-                File.WriteAllLines(manifest, File.ReadAllLines(manifest).Take(4));
+                File.WriteAllLines(manifest, edit(File.ReadAllLines(manifest)));
             }))
             {
                 p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
@@ -172,16 +198,23 @@ namespace DRAVEVIO.Robotics.Tests
         [Fact]
         public void J7_AMissingSummaryIsReported()
         {
+            // From the inbox entry, and from a device in an inbox state where its package is not
+            // pre-checked and the summary is read from the inbox.
+            foreach (string location in new[] { "/hd0a", "/bd0" })
             using (Pendant p = new Pendant(c =>
             {
                 PackageInInbox(c);
                 File.Delete(c.InFolder("hd0a/inbox/update_summary.xml"));
+                if (location == "/bd0")
+                    c.Set("controller.cfg", "inbox", "SystemInboxOkSingleDevice");
             }))
             {
                 p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
-                p.Select("/hd0a");
+                p.Select(location);
                 p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
                 Assert.True(p.Shows(T("VIEWCPSP_TXT_E_FILE_NOT_FOUND")));
+                p.Click("OK");
+                Assert.True(p.Button(T("VIEWUPDATE_BUTTON_CANCELTEXT")).Enabled);
             }
         }
 
@@ -205,6 +238,35 @@ namespace DRAVEVIO.Robotics.Tests
                 Assert.Equal("6.12", p.Setting("product.RW"));
                 Assert.Empty(InboxFiles(p));
                 Assert.True(p.Button(T("VIEWUPDATE_BUTTON_ACTIONTEXT")).Enabled);
+            }
+        }
+
+        [Fact]
+        public void J8_TheButtonsComeBackWhenNoUpdateFollowsTheCopy()
+        {
+            // The copy fails (null), No to applying now, or Cancel on the backup message.
+            foreach (string answer in new[] { null, T("VIEWUPDATE_PRODUCTS_BUTTONNO"), T("VIEWUPDATE_PRODUCTS_BUTTONYES") })
+            using (Pendant p = new Pendant())
+            {
+                p.Click(T("VIEWUPDATE_BUTTON_UPDATETEXT"));
+                p.Select("/bd0");
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                if (answer == null)
+                    File.Delete(p.InFolder("bd0/updatepackage_manifest.xml"));
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.Equal(answer != null, p.Shows(T("VIEWUPDATE_COPYFILES_COMPLETEDTEXT")));
+                if (answer != null)
+                {
+                    p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                    p.Click(answer);
+                }
+                if (answer == T("VIEWUPDATE_PRODUCTS_BUTTONYES"))
+                    p.Click(T("VIEWUPDATE_BUTTON_CANCELTEXT"));
+                Assert.True(p.Button(T("VIEWUPDATE_BUTTON_CANCELTEXT")).Enabled);
+                // Action again: after a finished copy the inbox is no longer empty, and nothing is copied.
+                p.Click(T("VIEWUPDATE_BUTTON_ACTIONTEXT"));
+                Assert.True(p.Button(T("VIEWUPDATE_BUTTON_CANCELTEXT")).Enabled);
+                Assert.Equal("6.11", p.Setting("product.RW"));
             }
         }
 
