@@ -198,7 +198,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                         {
                             bool found = false;
                             //check for updatepackage manifest
-                            string manifestePath = info.Name + "/updatepackage_manifest.xml";
+                            string manifestePath = info.Name + "/" + UpdateHelper.UpdateManifest;
                             // Paths starting with /USB are checked through System.IO directly. All
                             // other devices go through FileSystem and are first copied to a local
                             // temp file.
@@ -215,10 +215,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     {
                                         // Each device overwrites this same local copy. It is
                                         // parsed right away, before the next device is handled.
-                                        String localpath = "/temp/boottemp/updatepackage_manifest.xml";
+                                        String localpath = UpdateHelper.LocalPath + "/" + UpdateHelper.UpdateManifest;
 
-                                        if (!System.IO.Directory.Exists("/temp/boottemp"))
-                                            System.IO.Directory.CreateDirectory("/temp/boottemp");
+                                        if (!System.IO.Directory.Exists(UpdateHelper.LocalPath))
+                                            System.IO.Directory.CreateDirectory(UpdateHelper.LocalPath);
 
                                         fs.GetFileUsingPath(manifestePath, localpath);
                                         manifestePath = localpath;
@@ -241,7 +241,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                         {
                                             string version = XmlAttributeReader.ReadAttributeValue(reader, "version");
 
-                                            if (version == "1.0")
+                                            if (version == UpdateHelper.Version)
                                             {
                                                 if (reader.ReadToFollowing("UpdatePackage") && reader.HasAttributes)
                                                 {
@@ -297,10 +297,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 using (DRAVEVIO.Robotics.Dcl.FileSystem fs = new DRAVEVIO.Robotics.Dcl.FileSystem())
                 {
                     //check preconditions of localrepository
-                    UpdateHelper.CreateDirectory("/temp/boottemp");
+                    UpdateHelper.CreateDirectory(UpdateHelper.LocalPath);
 
-                    string remPath = string.Format("{0}/{1}", _inboxpath, "update_summary.xml");
-                    string localPath = string.Format("{0}/{1}", "/temp/boottemp", "update_summary.xml");
+                    string remPath = string.Format("{0}/{1}", _inboxpath, UpdateHelper.UpdateSummaryXml);
+                    string localPath = string.Format("{0}/{1}", UpdateHelper.LocalPath, UpdateHelper.UpdateSummaryXml);
                     // The summary is copied to /temp/boottemp so XmlReader can open it as a local
                     // file.
                     fs.GetFileUsingPath(remPath, localPath);

@@ -53,8 +53,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
         public const string UpdateSummaryXml = "update_summary.xml";
         public const string Version = "1.0";
         /// <summary>
-        /// Matches the literal 4 used as the depth limit in UpdateInstaller.DirSearch; changing one
-        /// without the other makes them disagree.
+        /// The folder depth limit of UpdateInstaller.DirSearch and UpdateManager.SendFilesToController.
         /// </summary>
         public const int MaxFileSearchLevel = 4;
 

@@ -407,7 +407,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     {
                         if ((info.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
                         {
-                            if (level < 4)
+                            if (level < UpdateHelper.MaxFileSearchLevel)
                             {
                                 fs.CurrentDirectory = info.FullName;
                                 DirSearch(fs, filename, level + 1);

@@ -702,14 +702,14 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             bool flag = false;
             try
             {
-                if (UpdateHelper.FileExists(fs, _lstView.SelectedItem.Text + "/updatepackage_manifest.xml"))
+                if (UpdateHelper.FileExists(fs, _lstView.SelectedItem.Text + "/" + UpdateHelper.UpdateManifest))
                 {
                     // The manifest is copied to a local temp folder first, because XmlReader needs
                     // a local path to read it.
-                    UpdateHelper.CreateDirectory("/temp/boottemp");
+                    UpdateHelper.CreateDirectory(UpdateHelper.LocalPath);
 
-                    string manifestFileUriRemote = String.Format("{0}/{1}", _lstView.SelectedItem.Text, "updatepackage_manifest.xml");
-                    string manifestFileUriLocal = String.Format("{0}/{1}", "/temp/boottemp", "updatepackage_manifest.xml");
+                    string manifestFileUriRemote = String.Format("{0}/{1}", _lstView.SelectedItem.Text, UpdateHelper.UpdateManifest);
+                    string manifestFileUriLocal = String.Format("{0}/{1}", UpdateHelper.LocalPath, UpdateHelper.UpdateManifest);
                     if (UpdateHelper.IsLocal(manifestFileUriRemote))
                     {
                         System.IO.File.Copy(manifestFileUriRemote, manifestFileUriLocal, true);
@@ -739,7 +739,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                 }
                                 // The manifest also goes into the inbox next to the check files,
                                 // so the controller pre-check can read it.
-                                fs.CopyFile(manifestFileUriRemote, string.Format("{0}/{1}", UpdateHelper.SystemInboxPath, "updatepackage_manifest.xml"));
+                                fs.CopyFile(manifestFileUriRemote, string.Format("{0}/{1}", UpdateHelper.SystemInboxPath, UpdateHelper.UpdateManifest));
                                 flag = StartSendFilesToController(fs, _lstView.SelectedItem.Text, ar);
                             }
                         }
@@ -783,7 +783,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     }
                     else
                     {
-                        if (level < 4)
+                        if (level < UpdateHelper.MaxFileSearchLevel)
                         {
                             SendFilesToController(fs, fi.Path + "/" + fi.Name, filesformat, level + 1);
                         }
@@ -893,11 +893,11 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                 {
                     fs.CurrentDirectory = inboxSummary;
 
-                    string systemInboxUri = String.Format("{0}/{1}", inboxSummary, "update_summary.xml");
-                    string targetUri = String.Format("{0}/{1}", "/temp/boottemp", "update_summary.xml");
+                    string systemInboxUri = String.Format("{0}/{1}", inboxSummary, UpdateHelper.UpdateSummaryXml);
+                    string targetUri = String.Format("{0}/{1}", UpdateHelper.LocalPath, UpdateHelper.UpdateSummaryXml);
                     if (fs.FileExists(systemInboxUri))
                     {
-                        UpdateHelper.CreateDirectory("/temp/boottemp");
+                        UpdateHelper.CreateDirectory(UpdateHelper.LocalPath);
                         fs.GetFileUsingPath(systemInboxUri, targetUri);
                         // ProductInfo is reset on every read, so an earlier report never adds
                         // products to this one.
