@@ -30,10 +30,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     UpdateHelper.ResourceManager.GetString("VIEWCAL_TXT_PROGRESSWND");
             _lbWait.Text =
                         UpdateHelper.ResourceManager.GetString("VIEWCAL_TXT_PROGRESSWND_WAIT");
-
-            this.Text =
-                    UpdateHelper.ResourceManager.GetString("VIEWCAL_TXT_PROGRESSWND");
-
         }
 
         /// <summary>

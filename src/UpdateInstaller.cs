@@ -103,7 +103,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                         if (_timer != null)
                         {
-                            _timer.Dispose(); ;
+                            _timer.Dispose();
                             _timer = null;
                         }
 
@@ -330,15 +330,13 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             // package root rather than in any product folder.
                             string src = string.Format("{0}/{1}", UpdateHelper.UpdatePackageRootFolder, UpdateHelper.UpdateManifest);
                             fs.CopyFile(src, string.Format("{0}/{1}", UpdateHelper.SystemInboxPath, UpdateHelper.UpdateManifest));
-                            string filename;
 
                             foreach (ProductInfo pi in _smry.ProductInfo)
                             {
-                                filename = pi.FileName;
                                 // DirSearch moves CurrentDirectory while it recurses, so it is set
                                 // back to the package root before each product is searched.
                                 fs.CurrentDirectory = UpdateHelper.UpdatePackageRootFolder;
-                                GetPaths(fs, filename);
+                                GetPaths(fs, pi.FileName);
                             }
 
                             if (SendUpdatePackageFiles(fs, _paths))
@@ -399,38 +397,31 @@ namespace DRAVEVIO.Robotics.Tps.Controls
             {
                 DclFileInfo[] files;
                 fs.GetFiles(string.Empty, out files);
-                bool isFound = false;
-                if (!isFound)
+                foreach (DclFileInfo info in files)
                 {
-                    string name;
-                    foreach (DclFileInfo info in files)
+                    if ((info.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
                     {
-                        if ((info.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
+                        if (level < UpdateHelper.MaxFileSearchLevel)
                         {
-                            if (level < UpdateHelper.MaxFileSearchLevel)
-                            {
-                                fs.CurrentDirectory = info.FullName;
-                                DirSearch(fs, filename, level + 1);
-                            }
+                            fs.CurrentDirectory = info.FullName;
+                            DirSearch(fs, filename, level + 1);
                         }
-                        else
+                    }
+                    else
+                    {
+                        if (info.Name == filename)
                         {
-                            if (info.Name == filename)
-                            {
-                                // Removing the root prefix leaves a path relative to the package.
-                                // For example, root "/hd0a/pkg" and path "/hd0a/pkg/prodA" give
-                                // "/prodA", which is later appended to both the root and the inbox
-                                // path.
-                                name = info.Path.Replace(UpdateHelper.UpdatePackageRootFolder, string.Empty);
-                                _paths.Add(name);
-                                isFound = true;
-                                // Stops this level after the first match, but levels above keep
-                                // looping, so one file name can add more than one entry.
-                                break;
-                            }
-                            else //skip
-                                continue;
+                            // Removing the root prefix leaves a path relative to the package.
+                            // For example, root "/hd0a/pkg" and path "/hd0a/pkg/prodA" give
+                            // "/prodA", which is later appended to both the root and the inbox
+                            // path.
+                            _paths.Add(info.Path.Replace(UpdateHelper.UpdatePackageRootFolder, string.Empty));
+                            // Stops this level after the first match, but levels above keep
+                            // looping, so one file name can add more than one entry.
+                            break;
                         }
+                        else //skip
+                            continue;
                     }
                 }
 
@@ -487,7 +478,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                     _backUpDlg = new TpsCtrlMessageFrm();
                     // Removes the period after each placeholder in the resource text, so the
                     // inserted sentences supply their own ending punctuation.
-                    string template = UpdateHelper.ResourceManager.GetString("VIEWUPDATE_BACKUP_MSGTEXT").Replace("{0}.", "{0}").Replace("{1}.", "{1}"); ;
+                    string template = UpdateHelper.ResourceManager.GetString("VIEWUPDATE_BACKUP_MSGTEXT").Replace("{0}.", "{0}").Replace("{1}.", "{1}");
                     _backUpDlg.DRAVEVIOInit(string.Format(template, _smry.BackupPath, _smry.RequestRestore ? UpdateHelper.ResourceManager.GetString("VIEWUPDATE_BACKUPRESTOREDONEAUTO_MSGTEXT") : UpdateHelper.ResourceManager.GetString("VIEWUPDATE_BACKUP_NORESTOREAUTO_MSGTEXT")), true);
                     _backUpDlg.Text = UpdateHelper.ResourceManager.GetString("VIEWUPDATEPACK_TOPMOST_HEADERTEXT");
                     _backUpDlg.Icon = this.Icon;

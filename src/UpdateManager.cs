@@ -59,12 +59,6 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                             _lstView = null;
                         }
 
-                        if (_lstView != null)
-                        {
-                            _lstView.Dispose();
-                            _lstView = null;
-                        }
-
                         if (_smryWnd != null)
                         {
                             _smryWnd.Dispose();
@@ -421,10 +415,10 @@ namespace DRAVEVIO.Robotics.Tps.Controls
 
                 this._lstView = new DRAVEVIO.Robotics.Tps.Windows.Forms.ListView();
 
-                ((Control)this._lstView).Size = new Size(640, 225);
+                this._lstView.Size = new Size(640, 225);
 
                 this._lstView.View = System.Windows.Forms.View.Details;
-                ((Control)this._lstView).Enabled = true;
+                this._lstView.Enabled = true;
                 this._lstView.ShowSelection = true;
                 this._lstView.Scrollable = true;
                 this._lstView.ShowNumberOfItems = true;
@@ -918,7 +912,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     {
                                         // A restore is requested only for the exact string "YES".
                                         // Any other value, or no value at all, means false.
-                                        _updateReport.RequestRestore = (XmlAttributeReader.ReadAttributeValue(uReader, "restore") == "YES" ? true : false);
+                                        _updateReport.RequestRestore = XmlAttributeReader.ReadAttributeValue(uReader, "restore") == "YES";
                                         _updateReport.BackupMode =
                                             XmlAttributeReader.ReadAttributeValue(uReader, "mode");
                                         _updateReport.BackupPath =
@@ -940,7 +934,7 @@ namespace DRAVEVIO.Robotics.Tps.Controls
                                     else if (uReader.Name == "Products" && uReader.HasAttributes)
                                     {
                                         _updateReport.RequiresUpdate =
-                                            XmlAttributeReader.ReadAttributeValue(uReader, "updateRequired") == "YES" ? true : false;
+                                            XmlAttributeReader.ReadAttributeValue(uReader, "updateRequired") == "YES";
                                     }
                                 }
                             }
